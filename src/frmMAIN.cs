@@ -1603,7 +1603,7 @@ namespace cctalk_Config
 			this.Bytes2Rcv = 1000;
 			// Pending input is cleared before each request so stray bytes do not shift the byte
 			// count and the reply offsets.
-			this.serialPort1.ReadExisting();
+			this.serialPort1.DiscardInBuffer();
 			// Step 0 polls address 0 because the unit's address is not yet known. The source byte
 			// of the reply sets AddressID for steps 1..7.
 			if (this.CommandCtr == 0)
@@ -1752,7 +1752,7 @@ namespace cctalk_Config
 			this.progressBar1.Enabled = true;
 			this.Bytes2Rcv = 1000;
 			this.UpdateButtonUsed = true;
-			this.serialPort1.ReadExisting();
+			this.serialPort1.DiscardInBuffer();
 			// These are separate ifs, not else-if. A setter that skips its step by bumping
 			// UpdateCtr lets the next if run in the same click, so an unticked setting sends
 			// nothing and the sequence carries on.
@@ -1908,7 +1908,7 @@ namespace cctalk_Config
 			frmMAIN.MessageTimer = 0;
 			this.RcvByteCtr = 0;
 			this.Testing = true;
-			this.serialPort1.ReadExisting();
+			this.serialPort1.DiscardInBuffer();
 			if (this.TestCtr == 1)
 			{
 				this.PollDevice(0);
