@@ -33,7 +33,6 @@ hopper.enabled = False
 payout = [0, 0, 0, 0]
 
 TEXTS = {244: "product", 171: "coin", 246: "manufacturer", 241: "revision", 245: "category", 192: "build"}
-WRITES = {11: ("coin", 6), 3: ("product", 12)}
 
 
 def answer(command, data):
@@ -52,11 +51,12 @@ def answer(command, data):
     if command == 255 and data[:2] == b"\x77\x02" and len(data) == 5:
         hopper.serial = int.from_bytes(data[2:], "big")
         return b""
-    if command == 255 and data[:1] == b"\x77" and len(data) > 1 and data[1] in WRITES:
-        name, length = WRITES[data[1]]
-        if len(data) == length + 2:
-            setattr(hopper, name, data[2:].decode("latin-1"))
-            return b""
+    if command == 255 and data[:2] == b"\x77\x0b" and len(data) == 8:
+        hopper.coin = data[2:].decode("latin-1")
+        return b""
+    if command == 255 and data[:2] == b"\x77\x03" and len(data) == 14:
+        hopper.product = data[2:].decode("latin-1")
+        return b""
     if command == 167 and len(data) == 4:
         if hopper.enabled:
             payout[:] = [payout[0] % 255 + 1, data[3], 0, 0]
@@ -65,7 +65,7 @@ def answer(command, data):
         if payout[1] and hopper.stock:
             hopper.stock -= 1
             payout[1:3] = [payout[1] - 1, payout[2] + 1]
-        elif payout[1]:
+        elif payout[1]:  # out of coins: the rest stays unpaid
             payout[1:] = [0, payout[2], payout[3] + payout[1]]
         return bytes(payout)
     return None

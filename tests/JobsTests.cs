@@ -118,7 +118,7 @@ namespace cctalk_Config.Tests
 			frames = hopper.Lines.Count;
 			this.ui.Click("button2");
 			Assert.Single(this.ui.Boxes);
-			Assert.DoesNotContain(hopper.Lines.Skip(frames), line => line.StartsWith("rx 5 8 1 255 119 11 "));
+			Assert.DoesNotContain(hopper.Lines.Skip(frames), line => line.Contains(" 255 119 11 "));
 			Assert.Equal("EU200A", hopper.State("coin"));
 		}
 
