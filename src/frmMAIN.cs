@@ -465,6 +465,10 @@ namespace cctalk_Config
 				this.Bytes2Rcv = 0;
 				return;
 			}
+			// Their buttons set these again, so a stopped Read All or Dispense resumes only when
+			// its own button is clicked, and the replies to another job are not taken as its own.
+			this.CheckButtonUsed = false;
+			this.Testing = false;
 			MessageBox.Show("Hardware Error." + Environment.NewLine + "Please disconnect & reconnect cctalk board.", "cctalk Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 		}
 
@@ -672,6 +676,8 @@ namespace cctalk_Config
 			}
 			if (this.tbSERIAL_NUMBER.Text == "")
 			{
+				frmMAIN.NewSerialNumber = 0;
+				this.UpdateCtr++;
 				return;
 			}
 			frmMAIN.NewSerialNumber = Convert.ToInt32(this.tbSERIAL_NUMBER.Text);
@@ -731,11 +737,13 @@ namespace cctalk_Config
 			}
 			if (this.tbADDRESS.Text == "")
 			{
+				frmMAIN.NewAddressID = 0;
+				this.UpdateCtr++;
 				return;
 			}
 			frmMAIN.NewAddressID = Convert.ToInt32(this.tbADDRESS.Text);
-			// 0 means leave the address alone. A value above 255 makes Convert.ToByte throw, and
-			// non-numeric text makes Convert.ToInt32 throw FormatException.
+			// 0, like an empty box, means leave the address alone. A value above 255 makes
+			// Convert.ToByte throw, and non-numeric text makes Convert.ToInt32 throw FormatException.
 			if (frmMAIN.NewAddressID == 0)
 			{
 				frmMAIN.NewAddressID = 0;
@@ -891,6 +899,12 @@ namespace cctalk_Config
 			int length = thisData.Length;
 			int num = length / 4;
 			int num2 = 0;
+			// An empty stream, from a coin ID request that timed out, has no checksum to check.
+			if (num == 0)
+			{
+				frmMAIN.CheckSumError = false;
+				return;
+			}
 			while (num != 1)
 			{
 				num2 += Convert.ToInt32(thisData.Substring(0, 3));
@@ -922,8 +936,8 @@ namespace cctalk_Config
 			this.CheckTheCheckSum(frmMAIN.strDataStream);
 			frmMAIN.newstr = frmMAIN.strDataStream;
 			// This length byte sets how many three-digit groups the text cases read from offset
-			// 16.
-			frmMAIN.NumberDataRcvd = Convert.ToInt32(frmMAIN.newstr.Substring(4, 3));
+			// 16. An empty stream reads as a reply with no data.
+			frmMAIN.NumberDataRcvd = (frmMAIN.newstr == "") ? 0 : Convert.ToInt32(frmMAIN.newstr.Substring(4, 3));
 			if (this.CheckButtonUsed)
 			{
 				switch (frmMAIN.txMessageCommand)
@@ -1329,6 +1343,10 @@ namespace cctalk_Config
 					this.progressBar1.Visible = false;
 					this.progressBar1.Enabled = false;
 				}
+				else if (this.Testing)
+				{
+					this.HopperError();
+				}
 				return;
 			}
 		}
@@ -1559,14 +1577,15 @@ namespace cctalk_Config
 		private void frmMAIN_Load(object sender, EventArgs e)
 		{
 			this.lbINFO.Text = INFO_TEXT;
-			// The settings and the Read and Write buttons stay disabled until a port opens in
-			// cbCOMMS_SelectedIndexChanged.
+			// The settings and the Read, Write and Dispense buttons stay disabled until a port
+			// opens in cbCOMMS_SelectedIndexChanged.
 			this.gbCOIN_ID.Enabled = false;
 			this.gbDEVICE_ID.Enabled = false;
 			this.gbSERIAL_NUMBER.Enabled = false;
 			this.gbADDRESS.Enabled = false;
 			this.button1.Enabled = false;
 			this.button2.Enabled = false;
+			this.btnTEST.Enabled = false;
 			this.Dispensing = false;
 			this.FindPorts();
 			try
@@ -1856,7 +1875,8 @@ namespace cctalk_Config
 
 		/// <summary>
 		/// Reopens at 9600 baud, 8 data bits and 500 ms timeouts. The name is saved only after Open
-		/// succeeds; on failure the controls stay as they were.
+		/// succeeds, and a failed save leaves the port in use; on failure the controls are disabled
+		/// again.
 		/// </summary>
 		private void cbCOMMS_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -1869,6 +1889,21 @@ namespace cctalk_Config
 			try
 			{
 				this.serialPort1.Open();
+			}
+			catch
+			{
+				this.ComPortError();
+				this.gbCOIN_ID.Enabled = false;
+				this.gbDEVICE_ID.Enabled = false;
+				this.gbSERIAL_NUMBER.Enabled = false;
+				this.gbADDRESS.Enabled = false;
+				this.button1.Enabled = false;
+				this.button2.Enabled = false;
+				this.btnTEST.Enabled = false;
+				return;
+			}
+			try
+			{
 				System.IO.StreamWriter streamWriter = new System.IO.StreamWriter("C:\\Program Files\\Contoso Hoppers Ltd\\cctalk\\chlcct.dll");
 				streamWriter.WriteLine(this.cbCOMMS.Text);
 				streamWriter.Close();
@@ -1876,8 +1911,6 @@ namespace cctalk_Config
 			}
 			catch
 			{
-				this.ComPortError();
-				return;
 			}
 			this.gbCOIN_ID.Enabled = true;
 			this.gbDEVICE_ID.Enabled = true;
@@ -1885,6 +1918,7 @@ namespace cctalk_Config
 			this.gbADDRESS.Enabled = true;
 			this.button1.Enabled = true;
 			this.button2.Enabled = true;
+			this.btnTEST.Enabled = true;
 		}
 
 		private void btnTEST_Click(object sender, EventArgs e)

@@ -20,7 +20,7 @@ parser.add_argument("port", help="the name to link, such as /dev/ttyUSB0")
 parser.add_argument("--address", type=int, default=3)
 parser.add_argument("--serial", type=int, default=70000)
 parser.add_argument("--product", default="SCH-700/U1S", help="product code, padded to 12 characters")
-parser.add_argument("--coin", default="GB100A", help="coin ID, 6 characters")
+parser.add_argument("--coin", default="GB100A", help="coin ID, 6 characters; empty: 171 is not answered")
 parser.add_argument("--manufacturer", default="CHL")
 parser.add_argument("--revision", default="V1.05")
 parser.add_argument("--category", default="Payout")
@@ -42,7 +42,7 @@ def answer(command, data):
     if command == 242 and not data:
         return hopper.serial.to_bytes(3, "little")
     if command in TEXTS and not data:
-        return getattr(hopper, TEXTS[command]).encode("latin-1")
+        return getattr(hopper, TEXTS[command]).encode("latin-1") or None
     if command == 164 and len(data) == 1:
         hopper.enabled = data[0] == 165
         return b""

@@ -10,7 +10,7 @@ namespace cctalk_Config.Tests
 	[TestCaseOrderer("cctalk_Config.Tests.ByName", "cctalk_Config.Tests")]
 	public partial class JobsTests : IClassFixture<FormFixture>
 	{
-		private static readonly string[] Settings = { "gbCOIN_ID", "gbDEVICE_ID", "gbSERIAL_NUMBER", "gbADDRESS", "button1", "button2" };
+		private static readonly string[] Settings = { "gbCOIN_ID", "gbDEVICE_ID", "gbSERIAL_NUMBER", "gbADDRESS", "button1", "button2", "btnTEST" };
 		private readonly FormFixture ui;
 
 		public JobsTests(FormFixture ui)
@@ -66,6 +66,14 @@ namespace cctalk_Config.Tests
 			Assert.StartsWith("COM Port: Com port could not be opened.", Assert.Single(this.ui.Boxes));
 			Assert.Empty(this.Enabled());
 
+			Directory.CreateDirectory(FormFixture.SavedPort);
+			this.ui.Select(FormFixture.PortB);
+			Directory.Delete(FormFixture.SavedPort);
+			Assert.Empty(this.ui.Boxes);
+			Assert.Equal(Settings, this.Enabled());
+
+			this.ui.Select("/dev/ttyUSB_missing");
+			Assert.Empty(this.Enabled());
 			this.ui.Select(FormFixture.PortA);
 			Assert.Empty(this.ui.Boxes);
 			Assert.Equal(Settings, this.Enabled());
@@ -114,12 +122,17 @@ namespace cctalk_Config.Tests
 			Assert.Equal(new[] { "Update: Update Failure" }, this.ui.Boxes);
 			Assert.Equal("ABCDEFGHIJKL", hopper.State("product"));
 
+			this.Fill("EU500A", "", "", "", "ckCOIN", "ckSERIAL", "ckADDRESS");
+			this.ui.Click("button2");
+			Assert.Equal(new[] { "Update: Update Failure" }, this.ui.Boxes);
+			Assert.Equal("EU500A", hopper.State("coin"));
+
 			this.Fill("Select", "", "", "", "ckCOIN");
 			frames = hopper.Lines.Count;
 			this.ui.Click("button2");
 			Assert.Single(this.ui.Boxes);
 			Assert.DoesNotContain(hopper.Lines.Skip(frames), line => line.Contains(" 255 119 11 "));
-			Assert.Equal("EU200A", hopper.State("coin"));
+			Assert.Equal("EU500A", hopper.State("coin"));
 		}
 
 		[Fact]
@@ -133,9 +146,17 @@ namespace cctalk_Config.Tests
 			Assert.StartsWith("cctalk Error: Hardware Error.", Assert.Single(this.ui.Boxes));
 
 			Thread.Sleep(1000);
+			this.Fill("", "", "555", "", "ckSERIAL");
+			this.ui.Click("button2");
+			Assert.Equal(new[] { "Update: Update Successful" }, this.ui.Boxes);
 			this.ui.Click("button1");
 			Assert.Empty(this.ui.Boxes);
-			Assert.Equal("00123456", this.ui.Text("tbSERIAL_NUMBER"));
+			Assert.Equal("00000555", this.ui.Text("tbSERIAL_NUMBER"));
+
+			this.ui.Restart("--coin=");
+			this.ui.Click("button1");
+			Assert.Empty(this.ui.Boxes);
+			Assert.Equal(new[] { "", "SCH-700/U1S ", "00070000", "3" }, this.Shown().Take(4));
 		}
 	}
 }
