@@ -46,7 +46,7 @@ namespace cctalk_Config
 		/// The hex values here equal the decimal literals used in the request methods and reply
 		/// switches; for example 0xAB is 171 and 0xF5 is 245.
 		/// </summary>
-		public const int CATEROGRY_REQUEST = 0xF5;
+		public const int CATEGORY_REQUEST = 0xF5;
 		public const int PRODUCT_CODE_REQUEST = 244;
 		public const int BUILD_CODE_REQUEST = 0xC0;
 		public const int SOFTWARE_REVISION_REQUEST = 0xF1;
@@ -153,7 +153,7 @@ namespace cctalk_Config
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(cctalk_Config.frmMAIN));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(cctalk_Config.frmMAIN));
 			this.tbSERIAL_NUMBER = new System.Windows.Forms.TextBox();
 			this.cbCOIN_ID = new System.Windows.Forms.ComboBox();
 			this.cbDEVICE_ID = new System.Windows.Forms.ComboBox();
@@ -391,7 +391,7 @@ namespace cctalk_Config
 			base.Controls.Add(this.gbDEVICE_ID);
 			base.Controls.Add(this.gbCOIN_ID);
 			base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-			base.Icon = (System.Drawing.Icon)componentResourceManager.GetObject("$this.Icon");
+			base.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
 			base.MaximizeBox = false;
 			base.Name = "frmMAIN";
 			base.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -515,17 +515,17 @@ namespace cctalk_Config
 			frmMAIN.txMessageByteCount = 1;
 			frmMAIN.txMessageFrom = 1;
 			frmMAIN.txMessageCommand = 255;
-			int num;
+			int dataByte;
 			if (modein)
 			{
-				num = 15;
+				dataByte = 15;
 			}
 			else
 			{
-				num = 14;
+				dataByte = 14;
 			}
 			// The trailing 1 is the byte count.
-			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + num + 1;
+			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + dataByte + 1;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
 				frmMAIN.txMessageCheckSum -= 256;
@@ -540,7 +540,7 @@ namespace cctalk_Config
 				1,
 				Convert.ToByte(frmMAIN.txMessageFrom),
 				Convert.ToByte(frmMAIN.txMessageCommand),
-				Convert.ToByte(num),
+				Convert.ToByte(dataByte),
 				Convert.ToByte(frmMAIN.txMessageCheckSum)
 			}, 0, 6);
 		}
@@ -583,17 +583,17 @@ namespace cctalk_Config
 			frmMAIN.txMessageByteCount = 1;
 			frmMAIN.txMessageFrom = 1;
 			frmMAIN.txMessageCommand = 164;
-			int num;
+			int dataByte;
 			if (enabled)
 			{
 				// 165 and 224 are the values of DEVICE_ENABLED and DEVICE_DISABLED.
-				num = 165;
+				dataByte = 165;
 			}
 			else
 			{
-				num = 224;
+				dataByte = 224;
 			}
-			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + 1 + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + num;
+			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + 1 + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + dataByte;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
 				frmMAIN.txMessageCheckSum -= 256;
@@ -608,7 +608,7 @@ namespace cctalk_Config
 				1,
 				Convert.ToByte(frmMAIN.txMessageFrom),
 				Convert.ToByte(frmMAIN.txMessageCommand),
-				Convert.ToByte(num),
+				Convert.ToByte(dataByte),
 				Convert.ToByte(frmMAIN.txMessageCheckSum)
 			}, 0, 6);
 		}
@@ -897,27 +897,27 @@ namespace cctalk_Config
 		private void CheckTheCheckSum(string thisData)
 		{
 			int length = thisData.Length;
-			int num = length / 4;
-			int num2 = 0;
+			int groups = length / 4;
+			int checkSum = 0;
 			// An empty stream, from a coin ID request that timed out, has no checksum to check.
-			if (num == 0)
+			if (groups == 0)
 			{
 				frmMAIN.CheckSumError = false;
 				return;
 			}
-			while (num != 1)
+			while (groups != 1)
 			{
-				num2 += Convert.ToInt32(thisData.Substring(0, 3));
+				checkSum += Convert.ToInt32(thisData.Substring(0, 3));
 				thisData = thisData.Remove(0, 4);
-				num--;
+				groups--;
 			}
-			int num3 = Convert.ToInt32(thisData.Substring(0, 3));
-			while (num2 > 256)
+			int receivedCheckSum = Convert.ToInt32(thisData.Substring(0, 3));
+			while (checkSum > 256)
 			{
-				num2 -= 256;
+				checkSum -= 256;
 			}
-			num2 = 256 - num2;
-			if (num2 == num3)
+			checkSum = 256 - checkSum;
+			if (checkSum == receivedCheckSum)
 			{
 				frmMAIN.CheckSumError = false;
 				return;
@@ -1351,7 +1351,7 @@ namespace cctalk_Config
 			}
 		}
 
-		public static int ConvertStringToAscciiValue(string thisValue)
+		public static int ConvertStringToAsciiValue(string thisValue)
 		{
 			int result = Convert.ToInt32(Convert.ToChar(thisValue));
 			return result;
@@ -1509,7 +1509,7 @@ namespace cctalk_Config
 			}, 0, 5);
 		}
 
-		private void GetCaterogry(int thisAddress)
+		private void GetCategory(int thisAddress)
 		{
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
@@ -1563,11 +1563,11 @@ namespace cctalk_Config
 		{
 			frmMAIN.ports = SerialPort.GetPortNames();
 			frmMAIN.NumberOfPorts = frmMAIN.ports.Length;
-			int num = 0;
+			int i = 0;
 			while (frmMAIN.NumberOfPorts != 0)
 			{
-				this.cbCOMMS.Items.Add(frmMAIN.ports[num]);
-				num++;
+				this.cbCOMMS.Items.Add(frmMAIN.ports[i]);
+				i++;
 				frmMAIN.NumberOfPorts--;
 			}
 			// Sorting is by text, so COM10 comes before COM2.
@@ -1681,7 +1681,7 @@ namespace cctalk_Config
 				this.timer1.Enabled = true;
 				frmMAIN.MessageTimer = 0;
 				this.RcvByteCtr = 0;
-				this.GetCaterogry(frmMAIN.AddressID);
+				this.GetCategory(frmMAIN.AddressID);
 			}
 			if (this.CommandCtr == 7)
 			{
@@ -1694,12 +1694,12 @@ namespace cctalk_Config
 
 		private void Read_Serial()
 		{
-			byte[] array = new byte[1];
+			byte[] buffer = new byte[1];
 			try
 			{
 				// Reads one byte, blocking up to ReadTimeout (500 ms). A timeout goes to
 				// HopperError.
-				this.serialPort1.Read(array, 0, 1);
+				this.serialPort1.Read(buffer, 0, 1);
 			}
 			catch (TimeoutException)
 			{
@@ -1708,11 +1708,11 @@ namespace cctalk_Config
 			}
 			if (this.ReceiveData != null)
 			{
-				this.ReceiveData(array);
+				this.ReceiveData(buffer);
 				this.serialPort1.DiscardInBuffer();
 			}
 			int i = 0;
-			int length = array.Length;
+			int length = buffer.Length;
 			while (i != length)
 			{
 				if (this.CommandIssued)
@@ -1725,7 +1725,7 @@ namespace cctalk_Config
 				// source at 8, header at 12, data from 16.
 				if (this.RcvByteCtr > frmMAIN.CharsSent)
 				{
-					frmMAIN.strDataStream = frmMAIN.strDataStream + array[i].ToString("#000") + "-";
+					frmMAIN.strDataStream = frmMAIN.strDataStream + buffer[i].ToString("#000") + "-";
 					this.Bytes2Rcv--;
 				}
 				// The second reply byte is the data length. Still to come are the source, header,
@@ -1734,7 +1734,7 @@ namespace cctalk_Config
 				// timer1_Tick cannot end the reply early.
 				if (this.RcvByteCtr == frmMAIN.CharsSent + 2)
 				{
-					this.Bytes2Rcv = Convert.ToInt32(array[i]) + 3;
+					this.Bytes2Rcv = Convert.ToInt32(buffer[i]) + 3;
 				}
 				i++;
 			}
