@@ -21,15 +21,15 @@ namespace cctalk_Config
 		public const string INFO_TEXT = "Contoso Hoppers Ltd  V2.1";
 
 		/// <summary>
-		/// Equals the literal 8 that CommandCtr is compared with in the reply handler.
+		/// Read All ends when CommandCtr reaches this in the reply handler.
 		/// </summary>
 		public const int COMMANDS_DONE = 8;
 		/// <summary>
-		/// Equals the literal 12 that UpdateCtr is compared with in the reply handler.
+		/// Write and its verify end when UpdateCtr reaches this in the reply handler.
 		/// </summary>
 		public const int UPDATES_DONE = 12;
 		/// <summary>
-		/// Equals the literal 7 that TestCtr is compared with in the reply handler.
+		/// Dispense ends when TestCtr reaches this in the reply handler.
 		/// </summary>
 		public const int TESTCTRDONE = 7;
 
@@ -42,10 +42,6 @@ namespace cctalk_Config
 		public const int POLL = 254;
 		public const int SERIAL_NUMBER_REQUEST = 242;
 		public const int MANUFACTURER_REQUEST = 246;
-		/// <summary>
-		/// The hex values here equal the decimal literals used in the request methods and reply
-		/// switches; for example 0xAB is 171 and 0xF5 is 245.
-		/// </summary>
 		public const int CATEGORY_REQUEST = 0xF5;
 		public const int PRODUCT_CODE_REQUEST = 244;
 		public const int BUILD_CODE_REQUEST = 0xC0;
@@ -455,10 +451,9 @@ namespace cctalk_Config
 		{
 			this.timer1.Enabled = false;
 			this.progressBar1.Visible = false;
-			// 171 is the coin ID request. A timeout there shows no message. The timer restarts
-			// with Bytes2Rcv at 0, so the next tick hands whatever has been gathered to the reply
-			// handler.
-			if (frmMAIN.txMessageCommand == 171)
+			// A timeout on the coin ID request shows no message. The timer restarts with Bytes2Rcv
+			// at 0, so the next tick hands whatever has been gathered to the reply handler.
+			if (frmMAIN.txMessageCommand == frmMAIN.COIN_ID_REQUEST)
 			{
 				this.timer1.Enabled = true;
 				this.progressBar1.Visible = true;
@@ -482,7 +477,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 166;
+			frmMAIN.txMessageCommand = frmMAIN.HOPPER_STATUS_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageByteCount + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			// The sum is brought into 1..256 and taken from 256, giving 0..255, so all bytes of
 			// the frame add up to a multiple of 256. Example for address 3: 3 + 0 + 1 + 166 = 170,
@@ -514,7 +509,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisadrs;
 			frmMAIN.txMessageByteCount = 1;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 255;
+			frmMAIN.txMessageCommand = frmMAIN.FACTORY_SETUP;
 			int dataByte;
 			if (modein)
 			{
@@ -550,7 +545,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisadrs;
 			frmMAIN.txMessageByteCount = 4;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 167;
+			frmMAIN.txMessageCommand = frmMAIN.DISPENSE;
 			// Serial1..Serial3 hold the values decoded from the 242 reply at test step 2, so they
 			// go out in the order the unit returned them, low byte first. Quantity must be 0..255
 			// or Convert.ToByte throws OverflowException.
@@ -582,16 +577,15 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisadrs;
 			frmMAIN.txMessageByteCount = 1;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 164;
+			frmMAIN.txMessageCommand = frmMAIN.ENABLE_HOPPER;
 			int dataByte;
 			if (enabled)
 			{
-				// 165 and 224 are the values of DEVICE_ENABLED and DEVICE_DISABLED.
-				dataByte = 165;
+				dataByte = frmMAIN.DEVICE_ENABLED;
 			}
 			else
 			{
-				dataByte = 224;
+				dataByte = frmMAIN.DEVICE_DISABLED;
 			}
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + 1 + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + dataByte;
 			while (frmMAIN.txMessageCheckSum > 256)
@@ -630,7 +624,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 8;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 255;
+			frmMAIN.txMessageCommand = frmMAIN.FACTORY_SETUP;
 			// The coin ID needs at least six characters, and only the first six are sent. "Select"
 			// means nothing was chosen and skips the step.
 			char c = Convert.ToChar(frmMAIN.NewCoinID.Substring(0, 1));
@@ -698,7 +692,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 5;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 255;
+			frmMAIN.txMessageCommand = frmMAIN.FACTORY_SETUP;
 			char c = Convert.ToChar(frmMAIN.Serial1);
 			char c2 = Convert.ToChar(frmMAIN.Serial2);
 			char c3 = Convert.ToChar(frmMAIN.Serial3);
@@ -753,7 +747,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 1;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 251;
+			frmMAIN.txMessageCommand = frmMAIN.SET_ADDRESS;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + 1 + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + frmMAIN.NewAddressID;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -815,7 +809,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 14;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 255;
+			frmMAIN.txMessageCommand = frmMAIN.FACTORY_SETUP;
 			char c = Convert.ToChar(frmMAIN.NewDeviceID.Substring(0, 1));
 			char c2 = Convert.ToChar(frmMAIN.NewDeviceID.Substring(1, 1));
 			char c3 = Convert.ToChar(frmMAIN.NewDeviceID.Substring(2, 1));
@@ -942,7 +936,7 @@ namespace cctalk_Config
 			{
 				switch (frmMAIN.txMessageCommand)
 				{
-				case 171:
+				case frmMAIN.COIN_ID_REQUEST:
 				{
 					frmMAIN.CoinID = "";
 					frmMAIN.DataOffset = 16;
@@ -955,7 +949,7 @@ namespace cctalk_Config
 					this.cbCOIN_ID.Text = frmMAIN.CoinID;
 					break;
 				}
-				case 192:
+				case frmMAIN.BUILD_CODE_REQUEST:
 				{
 					frmMAIN.DataOffset = 16;
 					frmMAIN.BuildCode = "";
@@ -968,7 +962,7 @@ namespace cctalk_Config
 					this.lbBUILD.Text = "Build Code: " + frmMAIN.BuildCode;
 					break;
 				}
-				case 244:
+				case frmMAIN.PRODUCT_CODE_REQUEST:
 				{
 					frmMAIN.ProductID = "";
 					frmMAIN.DataOffset = 16;
@@ -981,7 +975,7 @@ namespace cctalk_Config
 					this.cbDEVICE_ID.Text = frmMAIN.ProductID;
 					break;
 				}
-				case 245:
+				case frmMAIN.CATEGORY_REQUEST:
 				{
 					frmMAIN.DataOffset = 16;
 					frmMAIN.CatID = "";
@@ -994,7 +988,7 @@ namespace cctalk_Config
 					this.lbCAT.Text = "Category: " + frmMAIN.CatID;
 					break;
 				}
-				case 241:
+				case frmMAIN.SOFTWARE_REVISION_REQUEST:
 				{
 					frmMAIN.DataOffset = 16;
 					frmMAIN.RevisionNumber = "";
@@ -1007,7 +1001,7 @@ namespace cctalk_Config
 					this.lbREVISION.Text = "Firmware Rev: " + frmMAIN.RevisionNumber;
 					break;
 				}
-				case 246:
+				case frmMAIN.MANUFACTURER_REQUEST:
 				{
 					frmMAIN.DataOffset = 16;
 					frmMAIN.ManufacturerID = "";
@@ -1020,7 +1014,7 @@ namespace cctalk_Config
 					this.lbMANUFACTURER.Text = "Manufacturer: " + frmMAIN.ManufacturerID;
 					break;
 				}
-				case 242:
+				case frmMAIN.SERIAL_NUMBER_REQUEST:
 				{
 					string s = frmMAIN.newstr.Substring(16, 3);
 					frmMAIN.Serial1 = Convert.ToInt32(s);
@@ -1041,7 +1035,7 @@ namespace cctalk_Config
 				// no next request is sent.
 				case 243:
 					return;
-				case 254:
+				case frmMAIN.POLL:
 				{
 					string s = frmMAIN.newstr.Substring(8, 3);
 					frmMAIN.AddressID = Convert.ToInt32(s);
@@ -1066,7 +1060,7 @@ namespace cctalk_Config
 					frmMAIN.CS_Error_Counter = 0;
 				}
 				// 8 is COMMANDS_DONE, covering steps 0..7 of button1_Click.
-				if (this.CommandCtr != 8)
+				if (this.CommandCtr != frmMAIN.COMMANDS_DONE)
 				{
 					this.button1.PerformClick();
 					return;
@@ -1083,7 +1077,7 @@ namespace cctalk_Config
 				{
 					switch (frmMAIN.txMessageCommand)
 					{
-					case 164:
+					case frmMAIN.ENABLE_HOPPER:
 						// Only a header of 0 at offset 12 counts as success. Anything else leaves
 						// UpdateCtr unchanged, so the PerformClick below resends the step.
 						if (frmMAIN.newstr.Substring(12, 3) == "000")
@@ -1093,17 +1087,17 @@ namespace cctalk_Config
 						}
 						break;
 					// The set-address reply is accepted without looking at its header.
-					case 251:
+					case frmMAIN.SET_ADDRESS:
 						this.Rcvd_OK = true;
 						break;
-					case 255:
+					case frmMAIN.FACTORY_SETUP:
 						if (frmMAIN.newstr.Substring(12, 3) == "000")
 						{
 							this.Rcvd_OK = true;
 							Thread.Sleep(50);
 						}
 						break;
-					case 254:
+					case frmMAIN.POLL:
 					{
 						string s = frmMAIN.newstr.Substring(8, 3);
 						frmMAIN.AddressID = Convert.ToInt32(s);
@@ -1126,7 +1120,7 @@ namespace cctalk_Config
 						}
 					}
 					// 12 is UPDATES_DONE, covering steps 0..11 of button2_Click.
-					if (this.UpdateCtr != 12)
+					if (this.UpdateCtr != frmMAIN.UPDATES_DONE)
 					{
 						this.button2.PerformClick();
 						return;
@@ -1147,7 +1141,7 @@ namespace cctalk_Config
 					}
 					switch (frmMAIN.txMessageCommand)
 					{
-					case 171:
+					case frmMAIN.COIN_ID_REQUEST:
 					{
 						frmMAIN.CoinID = "";
 						this.UpdateCtr++;
@@ -1161,7 +1155,7 @@ namespace cctalk_Config
 						this.cbCOIN_ID.Text = frmMAIN.CoinID;
 						break;
 					}
-					case 242:
+					case frmMAIN.SERIAL_NUMBER_REQUEST:
 					{
 						string s = frmMAIN.newstr.Substring(16, 3);
 						frmMAIN.Serial1 = Convert.ToInt32(s);
@@ -1177,7 +1171,7 @@ namespace cctalk_Config
 						this.UpdateCtr++;
 						break;
 					}
-					case 244:
+					case frmMAIN.PRODUCT_CODE_REQUEST:
 					{
 						frmMAIN.ProductID = "";
 						this.UpdateCtr++;
@@ -1191,7 +1185,7 @@ namespace cctalk_Config
 						this.cbDEVICE_ID.Text = frmMAIN.ProductID;
 						break;
 					}
-					case 254:
+					case frmMAIN.POLL:
 					{
 						string s = frmMAIN.newstr.Substring(8, 3);
 						frmMAIN.AddressID = Convert.ToInt32(s);
@@ -1200,7 +1194,7 @@ namespace cctalk_Config
 						break;
 					}
 					}
-					if (this.UpdateCtr != 12)
+					if (this.UpdateCtr != frmMAIN.UPDATES_DONE)
 					{
 						this.button2.PerformClick();
 						return;
@@ -1227,7 +1221,7 @@ namespace cctalk_Config
 				{
 					switch (frmMAIN.txMessageCommand)
 					{
-					case 242:
+					case frmMAIN.SERIAL_NUMBER_REQUEST:
 					{
 						string s = frmMAIN.newstr.Substring(16, 3);
 						frmMAIN.Serial1 = Convert.ToInt32(s);
@@ -1243,7 +1237,7 @@ namespace cctalk_Config
 						this.Rcvd_OK = true;
 						break;
 					}
-					case 164:
+					case frmMAIN.ENABLE_HOPPER:
 						if (frmMAIN.newstr.Substring(12, 3) == "000")
 						{
 							this.Rcvd_OK = true;
@@ -1251,7 +1245,7 @@ namespace cctalk_Config
 						break;
 					case 165:
 						break;
-					case 166:
+					case frmMAIN.HOPPER_STATUS_REQUEST:
 						// While the second status data byte (offset 20) is not zero, TestCtr is
 						// stepped back here and forward again below, so the status request is
 						// repeated.
@@ -1314,7 +1308,7 @@ namespace cctalk_Config
 							this.Dispensing = false;
 						}
 						break;
-					case 167:
+					case frmMAIN.DISPENSE:
 						if (frmMAIN.newstr.Substring(12, 3) == "000")
 						{
 							this.Rcvd_OK = true;
@@ -1322,7 +1316,7 @@ namespace cctalk_Config
 						}
 						break;
 					default:
-						if (frmMAIN.txMessageCommand == 254)
+						if (frmMAIN.txMessageCommand == frmMAIN.POLL)
 						{
 							string s = frmMAIN.newstr.Substring(8, 3);
 							frmMAIN.AddressID = Convert.ToInt32(s);
@@ -1333,7 +1327,7 @@ namespace cctalk_Config
 					}
 					// 7 is TESTCTRDONE, covering steps 1..6 of btnTEST_Click.
 					this.TestCtr++;
-					if (this.TestCtr != 7)
+					if (this.TestCtr != frmMAIN.TESTCTRDONE)
 					{
 						this.btnTEST.PerformClick();
 						return;
@@ -1362,7 +1356,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 254;
+			frmMAIN.txMessageCommand = frmMAIN.POLL;
 			// The byte count, 0, adds nothing. Example for address 0: 0 + 1 + 254 = 255, checksum
 			// 1.
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
@@ -1379,7 +1373,7 @@ namespace cctalk_Config
 				Convert.ToByte(frmMAIN.txMessageTo),
 				0,
 				Convert.ToByte(frmMAIN.txMessageFrom),
-				254,
+				frmMAIN.POLL,
 				Convert.ToByte(frmMAIN.txMessageCheckSum)
 			}, 0, 5);
 		}
@@ -1389,7 +1383,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 242;
+			frmMAIN.txMessageCommand = frmMAIN.SERIAL_NUMBER_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1414,7 +1408,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 246;
+			frmMAIN.txMessageCommand = frmMAIN.MANUFACTURER_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1439,7 +1433,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 244;
+			frmMAIN.txMessageCommand = frmMAIN.PRODUCT_CODE_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1464,7 +1458,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 171;
+			frmMAIN.txMessageCommand = frmMAIN.COIN_ID_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1489,7 +1483,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 241;
+			frmMAIN.txMessageCommand = frmMAIN.SOFTWARE_REVISION_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1514,7 +1508,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 245;
+			frmMAIN.txMessageCommand = frmMAIN.CATEGORY_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
@@ -1539,7 +1533,7 @@ namespace cctalk_Config
 			frmMAIN.txMessageTo = thisAddress;
 			frmMAIN.txMessageByteCount = 0;
 			frmMAIN.txMessageFrom = 1;
-			frmMAIN.txMessageCommand = 192;
+			frmMAIN.txMessageCommand = frmMAIN.BUILD_CODE_REQUEST;
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand;
 			while (frmMAIN.txMessageCheckSum > 256)
 			{
