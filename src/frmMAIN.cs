@@ -1,10 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Drawing;
 using System.IO.Ports;
-using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -649,8 +644,8 @@ namespace cctalk_Config
 				8,
 				Convert.ToByte(frmMAIN.txMessageFrom),
 				Convert.ToByte(frmMAIN.txMessageCommand),
-				Convert.ToByte(119),
-				Convert.ToByte(11),
+				119,
+				11,
 				Convert.ToByte(c),
 				Convert.ToByte(c2),
 				Convert.ToByte(c3),
@@ -693,9 +688,6 @@ namespace cctalk_Config
 			frmMAIN.txMessageByteCount = 5;
 			frmMAIN.txMessageFrom = 1;
 			frmMAIN.txMessageCommand = frmMAIN.FACTORY_SETUP;
-			char c = Convert.ToChar(frmMAIN.Serial1);
-			char c2 = Convert.ToChar(frmMAIN.Serial2);
-			char c3 = Convert.ToChar(frmMAIN.Serial3);
 			// The byte count 5 is two fixed data bytes plus three serial bytes.
 			frmMAIN.txMessageCheckSum = frmMAIN.txMessageTo + 5 + frmMAIN.txMessageFrom + frmMAIN.txMessageCommand + 119 + 2 + frmMAIN.Serial1 + frmMAIN.Serial2 + frmMAIN.Serial3;
 			while (frmMAIN.txMessageCheckSum > 256)
@@ -706,18 +698,18 @@ namespace cctalk_Config
 			this.CommandIssued = true;
 			frmMAIN.strDataStream = "";
 			frmMAIN.CharsSent = 10;
-			// Serial bytes go out as c3, c2, c: most significant first.
+			// Serial bytes go out most significant first.
 			this.serialPort1.Write(new byte[]
 			{
 				Convert.ToByte(frmMAIN.txMessageTo),
 				5,
 				Convert.ToByte(frmMAIN.txMessageFrom),
 				Convert.ToByte(frmMAIN.txMessageCommand),
-				Convert.ToByte(119),
-				Convert.ToByte(2),
-				Convert.ToByte(c3),
-				Convert.ToByte(c2),
-				Convert.ToByte(c),
+				119,
+				2,
+				Convert.ToByte(frmMAIN.Serial3),
+				Convert.ToByte(frmMAIN.Serial2),
+				Convert.ToByte(frmMAIN.Serial1),
 				Convert.ToByte(frmMAIN.txMessageCheckSum)
 			}, 0, 10);
 		}
@@ -838,8 +830,8 @@ namespace cctalk_Config
 				14,
 				Convert.ToByte(frmMAIN.txMessageFrom),
 				Convert.ToByte(frmMAIN.txMessageCommand),
-				Convert.ToByte(119),
-				Convert.ToByte(3),
+				119,
+				3,
 				Convert.ToByte(c),
 				Convert.ToByte(c2),
 				Convert.ToByte(c3),
@@ -890,8 +882,7 @@ namespace cctalk_Config
 		/// </summary>
 		private void CheckTheCheckSum(string thisData)
 		{
-			int length = thisData.Length;
-			int groups = length / 4;
+			int groups = thisData.Length / 4;
 			int checkSum = 0;
 			// An empty stream, from a coin ID request that timed out, has no checksum to check.
 			if (groups == 0)
@@ -1016,12 +1007,9 @@ namespace cctalk_Config
 				}
 				case frmMAIN.SERIAL_NUMBER_REQUEST:
 				{
-					string s = frmMAIN.newstr.Substring(16, 3);
-					frmMAIN.Serial1 = Convert.ToInt32(s);
-					s = frmMAIN.newstr.Substring(20, 3);
-					frmMAIN.Serial2 = Convert.ToInt32(s);
-					s = frmMAIN.newstr.Substring(24, 3);
-					frmMAIN.Serial3 = Convert.ToInt32(s);
+					frmMAIN.Serial1 = Convert.ToInt32(frmMAIN.newstr.Substring(16, 3));
+					frmMAIN.Serial2 = Convert.ToInt32(frmMAIN.newstr.Substring(20, 3));
+					frmMAIN.Serial3 = Convert.ToInt32(frmMAIN.newstr.Substring(24, 3));
 					// The reply carries the serial number lowest byte first. Example: 112, 17, 1
 					// gives (1 * 256 + 17) * 256 + 112 = 70000, shown as "00070000".
 					frmMAIN.Serialnumber = frmMAIN.Serial3 * 256;
@@ -1037,8 +1025,7 @@ namespace cctalk_Config
 					return;
 				case frmMAIN.POLL:
 				{
-					string s = frmMAIN.newstr.Substring(8, 3);
-					frmMAIN.AddressID = Convert.ToInt32(s);
+					frmMAIN.AddressID = Convert.ToInt32(frmMAIN.newstr.Substring(8, 3));
 					this.tbADDRESS.Text = frmMAIN.AddressID.ToString();
 					break;
 				}
@@ -1099,8 +1086,7 @@ namespace cctalk_Config
 						break;
 					case frmMAIN.POLL:
 					{
-						string s = frmMAIN.newstr.Substring(8, 3);
-						frmMAIN.AddressID = Convert.ToInt32(s);
+						frmMAIN.AddressID = Convert.ToInt32(frmMAIN.newstr.Substring(8, 3));
 						this.Rcvd_OK = true;
 						break;
 					}
@@ -1157,12 +1143,9 @@ namespace cctalk_Config
 					}
 					case frmMAIN.SERIAL_NUMBER_REQUEST:
 					{
-						string s = frmMAIN.newstr.Substring(16, 3);
-						frmMAIN.Serial1 = Convert.ToInt32(s);
-						s = frmMAIN.newstr.Substring(20, 3);
-						frmMAIN.Serial2 = Convert.ToInt32(s);
-						s = frmMAIN.newstr.Substring(24, 3);
-						frmMAIN.Serial3 = Convert.ToInt32(s);
+						frmMAIN.Serial1 = Convert.ToInt32(frmMAIN.newstr.Substring(16, 3));
+						frmMAIN.Serial2 = Convert.ToInt32(frmMAIN.newstr.Substring(20, 3));
+						frmMAIN.Serial3 = Convert.ToInt32(frmMAIN.newstr.Substring(24, 3));
 						frmMAIN.Serialnumber = frmMAIN.Serial3 * 256;
 						frmMAIN.Serialnumber += frmMAIN.Serial2;
 						frmMAIN.Serialnumber *= 256;
@@ -1187,8 +1170,7 @@ namespace cctalk_Config
 					}
 					case frmMAIN.POLL:
 					{
-						string s = frmMAIN.newstr.Substring(8, 3);
-						frmMAIN.AddressID = Convert.ToInt32(s);
+						frmMAIN.AddressID = Convert.ToInt32(frmMAIN.newstr.Substring(8, 3));
 						this.tbADDRESS.Text = frmMAIN.AddressID.ToString();
 						this.UpdateCtr++;
 						break;
@@ -1223,12 +1205,9 @@ namespace cctalk_Config
 					{
 					case frmMAIN.SERIAL_NUMBER_REQUEST:
 					{
-						string s = frmMAIN.newstr.Substring(16, 3);
-						frmMAIN.Serial1 = Convert.ToInt32(s);
-						s = frmMAIN.newstr.Substring(20, 3);
-						frmMAIN.Serial2 = Convert.ToInt32(s);
-						s = frmMAIN.newstr.Substring(24, 3);
-						frmMAIN.Serial3 = Convert.ToInt32(s);
+						frmMAIN.Serial1 = Convert.ToInt32(frmMAIN.newstr.Substring(16, 3));
+						frmMAIN.Serial2 = Convert.ToInt32(frmMAIN.newstr.Substring(20, 3));
+						frmMAIN.Serial3 = Convert.ToInt32(frmMAIN.newstr.Substring(24, 3));
 						frmMAIN.Serialnumber = frmMAIN.Serial3 * 256;
 						frmMAIN.Serialnumber += frmMAIN.Serial2;
 						frmMAIN.Serialnumber *= 256;
@@ -1318,8 +1297,7 @@ namespace cctalk_Config
 					default:
 						if (frmMAIN.txMessageCommand == frmMAIN.POLL)
 						{
-							string s = frmMAIN.newstr.Substring(8, 3);
-							frmMAIN.AddressID = Convert.ToInt32(s);
+							frmMAIN.AddressID = Convert.ToInt32(frmMAIN.newstr.Substring(8, 3));
 							this.tbADDRESS.Text = frmMAIN.AddressID.ToString();
 							this.Rcvd_OK = true;
 						}
@@ -1347,8 +1325,7 @@ namespace cctalk_Config
 
 		public static int ConvertStringToAsciiValue(string thisValue)
 		{
-			int result = Convert.ToInt32(Convert.ToChar(thisValue));
-			return result;
+			return Convert.ToInt32(Convert.ToChar(thisValue));
 		}
 
 		private void PollDevice(int thisAddress)
@@ -1602,7 +1579,6 @@ namespace cctalk_Config
 			this.progressBar1.Visible = false;
 			this.timer1.Enabled = false;
 			this.cbDEVICE_ID.Sorted = true;
-			MessageReceived messageReceived = new MessageReceived();
 			// OnMessageReceivedDataRcvd is attached to the static MessageReceived.DataRcvd event.
 			// timer1_Tick calls DataRcvdOK once a full reply is in.
 			MessageReceived.DataRcvd += new MessageReceived.MessageReceivedHandler(this.OnMessageReceivedDataRcvd);
@@ -1706,8 +1682,7 @@ namespace cctalk_Config
 				this.serialPort1.DiscardInBuffer();
 			}
 			int i = 0;
-			int length = buffer.Length;
-			while (i != length)
+			while (i != buffer.Length)
 			{
 				if (this.CommandIssued)
 				{
@@ -1728,7 +1703,7 @@ namespace cctalk_Config
 				// timer1_Tick cannot end the reply early.
 				if (this.RcvByteCtr == frmMAIN.CharsSent + 2)
 				{
-					this.Bytes2Rcv = Convert.ToInt32(buffer[i]) + 3;
+					this.Bytes2Rcv = buffer[i] + 3;
 				}
 				i++;
 			}
@@ -1748,8 +1723,7 @@ namespace cctalk_Config
 			{
 				this.CommandIssued = false;
 				this.timer1.Enabled = false;
-				MessageReceived messageReceived = new MessageReceived();
-				messageReceived.DataRcvdOK();
+				new MessageReceived().DataRcvdOK();
 				return;
 			}
 			this.Read_Serial();
