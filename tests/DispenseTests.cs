@@ -39,15 +39,8 @@ namespace cctalk_Config.Tests
 				Assert.Empty(this.ui.Boxes);
 			}
 
-			hopper.Signal("STOP");
 			this.ui.DispenseAnswer = 5;
-			this.ui.Click("btnTEST");
-			hopper.Signal("CONT");
-			Assert.StartsWith("cctalk Error: Hardware Error.", Assert.Single(this.ui.Boxes));
-			Thread.Sleep(1000);
-			this.Fill("", "", "777", "", "ckSERIAL");
-			this.ui.Click("button2");
-			Assert.Equal(new[] { "Update: Update Successful" }, this.ui.Boxes);
+			this.WriteAfterAHardwareError(hopper, "btnTEST", "777");
 		}
 	}
 }

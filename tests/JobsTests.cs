@@ -30,6 +30,22 @@ namespace cctalk_Config.Tests
 			return new[] { "cbCOIN_ID", "cbDEVICE_ID", "tbSERIAL_NUMBER", "tbADDRESS", "lbMANUFACTURER", "lbREVISION", "lbCAT", "lbBUILD" }.Select(this.ui.Text).ToArray();
 		}
 
+		/// <summary>
+		/// Loses the replies to the button's job, which shows a Hardware Error, then checks that a
+		/// Write of the serial number runs as a job of its own.
+		/// </summary>
+		private void WriteAfterAHardwareError(Hopper hopper, string button, string serial)
+		{
+			hopper.Signal("STOP");
+			this.ui.Click(button);
+			hopper.Signal("CONT");
+			Assert.StartsWith("cctalk Error: Hardware Error.", Assert.Single(this.ui.Boxes));
+			Thread.Sleep(1000);
+			this.Fill("", "", serial, "", "ckSERIAL");
+			this.ui.Click("button2");
+			Assert.Equal(new[] { "Update: Update Successful" }, this.ui.Boxes);
+		}
+
 		private void Fill(string coin, string device, string serial, string address, params string[] ticked)
 		{
 			this.ui.OnUi(() =>
@@ -140,15 +156,7 @@ namespace cctalk_Config.Tests
 		{
 			Hopper hopper = this.ui.Hoppers[FormFixture.PortB];
 			this.ui.Select(FormFixture.PortB);
-			hopper.Signal("STOP");
-			this.ui.Click("button1");
-			hopper.Signal("CONT");
-			Assert.StartsWith("cctalk Error: Hardware Error.", Assert.Single(this.ui.Boxes));
-
-			Thread.Sleep(1000);
-			this.Fill("", "", "555", "", "ckSERIAL");
-			this.ui.Click("button2");
-			Assert.Equal(new[] { "Update: Update Successful" }, this.ui.Boxes);
+			this.WriteAfterAHardwareError(hopper, "button1", "555");
 			this.ui.Click("button1");
 			Assert.Empty(this.ui.Boxes);
 			Assert.Equal("00000555", this.ui.Text("tbSERIAL_NUMBER"));
